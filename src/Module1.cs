@@ -1,0 +1,608 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Threading;
+using Bentley;
+using Bentley.DesignExplorer.ElementExplorer;
+using Bentley.DesignLinks;
+
+internal partial class Module1
+{
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl,
+        EntryPoint = "_decode_pointer", ExactSpelling = false, PreserveSig = true, SetLastError = false)]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* _decode_pointer(void* p0);
+
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl,
+        EntryPoint = "_encode_pointer", ExactSpelling = false, PreserveSig = true, SetLastError = false)]
+    [SuppressUnmanagedCodeSecurity]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    public static extern unsafe void* _encode_pointer(void* p0);
+
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl,
+        EntryPoint = "_encoded_null", ExactSpelling = false, PreserveSig = true, SetLastError = false)]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* _encoded_null();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void DestructNative(NativeValue* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe NativeValue* AssignNative(NativeValue* p0, NativeValue* p1);
+
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    public static extern unsafe void* Allocate(uint p0);
+
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    public static extern unsafe int mdlResource_loadFromStringList(sbyte* p0, uint p1,
+        uint p2, uint p3);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    public static extern unsafe int mdlDialog_textPDMItemGetInfo(textpdm_item* p0, ditem_pulldownmenuitem* p1);
+
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    public static extern unsafe sbyte* MSWCharToChar(sbyte* p0, char* p1, uint p2);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    public static extern unsafe int wordlib_addMenuItem(ditem_pulldownmenuitem* p0, ditem_pulldownmenu* p1,
+        sbyte* p2, sbyte* p3, int p4, int p5, uint p6);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    public static extern unsafe int wordlib_addMenuItem(ditem_pulldownmenu* p0, sbyte* p1, sbyte* p2, int p3, int p4,
+        uint p5, void* p6);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    public static extern unsafe void delete(void* p0);
+
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe DgnFile* mdlDgnFileObj_getMasterFile();
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    public static extern unsafe void* _getFiberPtrId();
+
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true,
+        PreserveSig = true, SetLastError = true)]
+    public static extern void _amsg_exit(int p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    public static extern void __security_init_cookie();
+
+    [DllImport("", CallingConvention = CallingConvention.StdCall, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    public static extern void Sleep(uint p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    public static extern void ReportError(string p0, Exception p1);
+
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    public static extern void ReportMessage(string p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    public static extern void Finish();
+
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    public static extern void ChainException(Exception p0, Exception p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    public static extern void SubscribeUnload(EventHandler p0);
+
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    public static extern void _cexit();
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+        SetLastError = true)]
+    public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+
+    /// <summary>
+    /// Only leaf nodes carry a link; a null node or a branch gives null rather than throwing.
+    /// </summary>
+    internal static ILink GetLinkFromNode(ILinkTreeNode node)
+    {
+        if (null == node)
+        {
+            return null;
+        }
+        var node2 = node as ILinkTreeLeaf;
+        if (null == node2)
+        {
+            return null;
+        }
+        return node2.GetLink();
+    }
+
+    internal static unsafe int GetPickedLinkHandle(fieldPickerInfo* fieldPickerInfo)
+    {
+        // With no picker state, or no selection list, the method returns 0 without writing to the
+        // field.
+        TargetPickerState pickerState = cu(false);
+        if (null != pickerState)
+        {
+            ArrayList arrayList = pickerState.selectedNodesOut;
+            if (null != arrayList)
+            {
+                // Zero or several selected nodes are rejected with 32768; a field can carry
+                // exactly one link.
+                if (1 != arrayList.Count)
+                {
+                    return 32768;
+                }
+                // A selected object that is not a tree node, or a node that is not a leaf, also
+                // yields 32768.
+                ILinkTreeNode linkTreeNode = pickerState.selectedNodesOut[0] as ILinkTreeNode;
+                if (null == linkTreeNode)
+                {
+                    return 32768;
+                }
+                ILink link = Module1.GetLinkFromNode(linkTreeNode);
+                if (null == link)
+                {
+                    return 32768;
+                }
+
+
+                // The handle is allocated here and never freed in this method, so whoever reads
+                // the field owns it and must free it; only the low 32 bits of the handle are
+                // stored in the field.
+                nint nativeInt = System.Runtime.InteropServices.GCHandle.ToIntPtr(System.Runtime.InteropServices.GCHandle.Alloc(link));
+                *(int*)fieldPickerInfo = (int)nativeInt;
+                return 0;
+            }
+        }
+        return 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsDllMainRunning()
+    {
+        // A reason of uint.MaxValue counts as running, as does any vcclrit reason other than
+        // uint.MaxValue, or any dllmain reason other than 0 and 1.
+        if (__native_dllmain_reason == uint.MaxValue)
+        {
+            return true;
+        }
+        if (__native_vcclrit_reason != uint.MaxValue)
+        {
+            return true;
+        }
+        if (__native_dllmain_reason != 1u && __native_dllmain_reason != 0u)
+        {
+            return true;
+        }
+        return false;
+    }
+
+    internal static unsafe int KeepAliveCookie(void* cookie)
+    {
+        GC.KeepAlive(int.MaxValue);
+        return 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool ShouldRunCleanup()
+    {
+        // Cleanup runs when the first condition holds without cd set, or when the second holds
+        // without cf set and native startup has not begun.
+        if ((cz() && !cd) || (da() && !cf && __native_startup_state == __enative_startup_state.__uninitialized))
+        {
+            return true;
+        }
+        return false;
+    }
+
+
+    internal static void ResetExitRegistration()
+    {
+        ExitRegistered = 0;
+    }
+
+    internal static void ResetExitFlag()
+    {
+        AppExitRaised = 0;
+    }
+
+    internal static void ResetInitialized()
+    {
+        IsLoaded = false;
+    }
+
+    internal static void ResetRegisterProgress()
+    {
+        RegisterProgress = b.Progress.State.Starting;
+    }
+
+    internal static void ResetInitProgress()
+    {
+        InitProgress = b.Progress.State.Starting;
+    }
+
+    internal static void ResetExitProgress()
+    {
+        ExitProgress = b.Progress.State.Starting;
+    }
+
+    internal static void ResetUnloadProgress()
+    {
+        UnloadProgress = b.Progress.State.Starting;
+    }
+
+    internal static unsafe void FailAppDomainInit(b.LanguageSupport* t)
+    {
+        SetHandleMessage((HandleSlot*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        dc();
+    }
+
+
+    [DebuggerStepThrough]
+    internal static unsafe void RegisterUnloadEvents(b.LanguageSupport* t)
+    {
+        SetHandleMessage((HandleSlot*)t, "The C++ module failed to load during registration for the unload events.\n");
+        SubscribeUnload(OnAppDomainUnload);
+    }
+
+    internal static void RunAppExitCallback()
+    {
+        _app_exit_callback();
+    }
+
+    /// <summary>
+    /// Flags are cleared after the exit callback so a repeated call skips _cexit; startup state
+    /// returns to uninitialized only when cj was set.
+    /// </summary>
+    internal static unsafe int RunExitCallbacks(void* cookie)
+    {
+        _exit_callback();
+        cd = false;
+        if (cj)
+        {
+            _cexit();
+            __native_startup_state = __enative_startup_state.__uninitialized;
+            cj = false;
+        }
+        cf = false;
+        return 0;
+    }
+
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [PrePrepareMethod]
+    internal static void OnAppDomainUnload(object source, EventArgs arguments)
+    {
+        if (ExitRegistered != 0)
+        {
+            // The exchange lets only the first unload event run the exit callback, even if several
+            // arrive together.
+            if (Interlocked.Exchange(ref AppExitRaised, 1) == 0)
+            {
+                // The count is read before the callback runs, so du runs only for the last user of
+                // the module, once its callback is done.
+                bool num = Interlocked.Decrement(ref cg) == 0;
+                _app_exit_callback();
+                if (num)
+                {
+                    du();
+                }
+            }
+        }
+    }
+
+    [DebuggerStepThrough]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    internal static unsafe void HandleUnloadException(b.LanguageSupport* t, Exception innerException)
+    {
+        // Errors raised while unwinding are chained onto the original error, so the first cause is
+        // kept.
+        try
+        {
+            bool num = Interlocked.Decrement(ref cg) == 0;
+            RunAppExitCallback();
+            if (num)
+            {
+                du();
+            }
+        }
+        catch (Exception innerException2)
+        {
+            ChainException(innerException, innerException2);
+        }
+        catch
+        {
+            ChainException(innerException, null);
+        }
+    }
+
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [DebuggerStepThrough]
+    internal static unsafe void InitializeCppModule(b.LanguageSupport* t)
+    {
+        bool flag = false;
+        RuntimeHelpers.PrepareConstrainedRegions();
+        try
+        {
+            // The message is stored before work starts so ReportError can say which stage failed.
+            SetHandleMessage((HandleSlot*)t, "The C++ module failed to load.\n");
+            RuntimeHelpers.PrepareConstrainedRegions();
+            // The increment sits in a finally block so it cannot be cut off by an asynchronous
+            // abort, and flag records whether it took place.
+            try
+            {
+            }
+            finally
+            {
+                Interlocked.Increment(ref cg);
+                flag = true;
+            }
+            dr(t);
+        }
+        catch (Exception innerException)
+        {
+            // The exit callback is undone only if the count was raised, keeping cg balanced.
+            if (flag)
+            {
+                HandleUnloadException(t, innerException);
+            }
+            ReportError(GetHandleMessage((HandleSlot*)t), innerException);
+        }
+        catch
+        {
+            if (flag)
+            {
+                HandleUnloadException(t, null);
+            }
+            ReportError(GetHandleMessage((HandleSlot*)t), null);
+        }
+    }
+
+    internal static unsafe b.LanguageSupport* CreateModule(b.LanguageSupport* t)
+    {
+        AllocateHandleSlot((HandleSlot*)t);
+
+        return t;
+    }
+
+    internal static unsafe void FreeModuleHandle(b.LanguageSupport* t)
+    {
+        FreeHandleSlot((HandleSlot*)t);
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe HandleSlot* AllocateHandleSlot(HandleSlot* t)
+    {
+        // The handle starts with a null target and is filled later by SetHandleMessage; the slot
+        // holds it as a 32-bit value.
+        IntPtr ptr = GCHandle.ToIntPtr(GCHandle.Alloc(null));
+        *(int*)t = (int)ptr.ToPointer();
+        return t;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe void FreeHandleSlot(HandleSlot* t)
+    {
+        IntPtr nativeInt = new IntPtr(*(int*)t);
+
+        var handle = (GCHandle)nativeInt;
+        // The slot is zeroed after freeing so a stale handle is not reused.
+        handle.Free();
+        *(int*)t = 0;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe HandleSlot* SetHandleMessage(HandleSlot* @as, string t)
+    {
+        IntPtr nativeInt = new IntPtr(*(int*)@as);
+
+        var handle = (GCHandle)nativeInt;
+        handle.Target = t;
+        return @as;
+    }
+
+    internal static unsafe string GetHandleMessage(HandleSlot* t)
+    {
+        IntPtr nativeInt = new IntPtr(*(int*)t);
+
+        var handle = (GCHandle)nativeInt;
+        return (string)handle.Target;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe ValueType GetCookieObject()
+    {
+        // A zero cookie means no handle exists yet, and null is returned.
+        if ((IntPtr)ModuleCookie != IntPtr.Zero)
+        {
+            IntPtr nativeInt = new IntPtr(ModuleCookie);
+
+            return (ValueType)GCHandle.FromIntPtr(nativeInt);
+        }
+        return null;
+    }
+
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool HasCookieObject()
+    {
+        if (eg() == null)
+        {
+            return false;
+        }
+        return true;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe void EnsureCookie()
+    {
+        // A new cookie resets the depth to 0 before the increment, so the first caller sees depth
+        // 1.
+        if (!HasCookieObject())
+        {
+            object o = new object();
+            ModuleCookie = null;
+            ef(o);
+            InitDepth = 0;
+        }
+        InitDepth++;
+    }
+
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryEnsureCookie()
+    {
+        EnsureCookie();
+        return HasCookieObject();
+    }
+
+    [DebuggerStepThrough]
+    internal static void DecrementInitDepth()
+    {
+        // Each EnsureCookie must be matched by one call here; eh runs when the depth returns to 0.
+        InitDepth--;
+        if (InitDepth == 0)
+        {
+            eh();
+        }
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe int _initatexit_m()
+    {
+        bool flag = true;
+        int result = 0;
+        if (TryEnsureCookie() == flag)
+        {
+            // 128 bytes hold 32 entries of 4 bytes each, which matches the size of 32 stored
+            // below.
+            System.IntPtr pe2 = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
+            IntPtr val = (IntPtr)_encode_pointer((void*)pe2);
+            co = (delegate*<void>*)(void*)val;
+            // Begin and end start equal, so the exit list is empty.
+            cp = co;
+            cn = 32u;
+            result = 1;
+        }
+        return result;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe int _initatexit_app_domain()
+    {
+        bool flag = true;
+        // Unlike _initatexit_m, this returns 1 even when no cookie could be made.
+        if (TryEnsureCookie() == flag)
+        {
+            System.IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
+            IntPtr val = (IntPtr)_encode_pointer((void*)ptr);
+            __onexitbegin_app_domain = (delegate*<void>*)(void*)val;
+            __onexitend_app_domain = __onexitbegin_app_domain;
+            __exit_list_size_app_domain = 32u;
+        }
+        return 1;
+    }
+
+    [DebuggerStepThrough]
+    internal static ModuleHandle GetThisModuleHandle()
+    {
+        return typeof(b.ThisModule).Module.ModuleHandle;
+    }
+
+    [DebuggerStepThrough]
+    internal static unsafe delegate*<void*> ResolveFunctionPointer(delegate*<void*> methodToken)
+    {
+        // The pointer's value is read as a metadata token of this module, not as an address.
+        IntPtr ptr = GetThisModuleHandle().ResolveMethodHandle((int)methodToken).GetFunctionPointer();
+
+        return (delegate*<void*>)ptr.ToPointer();
+    }
+
+    /// <summary>
+    /// These statics must stay at fixed addresses because native code reaches them by pointer.
+    /// </summary>
+    [FixedAddressValueType]
+    internal static int AppExitRaised;
+
+
+    [FixedAddressValueType]
+    internal static b.Progress.State UnloadProgress;
+
+    [FixedAddressValueType]
+    internal static bool IsLoaded;
+
+    [FixedAddressValueType]
+    internal static b.Progress.State InitProgress;
+
+    [FixedAddressValueType]
+    internal static int ExitRegistered;
+
+    [FixedAddressValueType]
+    internal static b.Progress.State RegisterProgress;
+
+    [FixedAddressValueType]
+    internal static b.Progress.State ExitProgress;
+
+    [FixedAddressValueType]
+    internal static uint __exit_list_size_app_domain;
+
+    [FixedAddressValueType]
+    internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+
+    [FixedAddressValueType]
+    internal static unsafe delegate*<void>* __onexitend_app_domain;
+
+    [FixedAddressValueType]
+    internal static unsafe void* ModuleCookie;
+
+    [FixedAddressValueType]
+    internal static int InitDepth;
+}

@@ -31,21 +31,28 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _encoded_null();
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [MethodImpl(MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void DestructNative(NativeValue* p0);
+    public static unsafe void DestructNative(NativeValue* p0)
+    {
+        *(int*)p0 = 0;
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [MethodImpl(MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe NativeValue* AssignNative(NativeValue* p0, NativeValue* p1);
+    public static unsafe NativeValue* AssignNative(NativeValue* p0, NativeValue* p1)
+    {
+        *(int*)p0 = *(int*)p1;
+        return p0;
+    }
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
         SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern unsafe void* Allocate(uint p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+    [DllImport("host.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
         SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -54,11 +61,11 @@ internal partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+    [DllImport("host.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
         SetLastError = true)]
     public static extern unsafe int mdlDialog_textPDMItemGetInfo(textpdm_item* p0, ditem_pulldownmenuitem* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+    [DllImport("host.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
         SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -76,11 +83,11 @@ internal partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
         SetLastError = true)]
     public static extern unsafe void delete(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+    [DllImport("host.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
         SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
@@ -92,7 +99,7 @@ internal partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true,
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true,
         PreserveSig = true, SetLastError = true)]
     public static extern void _amsg_exit(int p0);
 
@@ -100,19 +107,19 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     public static extern void __security_init_cookie();
 
-    [DllImport("", CallingConvention = CallingConvention.StdCall, ExactSpelling = true, PreserveSig = true,
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.StdCall, ExactSpelling = true, PreserveSig = true,
         SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void Sleep(uint p0);
 
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
-        SetLastError = true)]
-    public static extern void ReportError(string p0, Exception p1);
+    public static void ReportError(string p0, Exception p1)
+    {
+        throw new InvalidOperationException(p0, p1);
+    }
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+    [DllImport("host.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
         SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -120,23 +127,24 @@ internal partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+    [DllImport("host.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
         SetLastError = true)]
     public static extern void Finish();
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
-        SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern void ChainException(Exception p0, Exception p1);
+    public static void ChainException(Exception p0, Exception p1)
+    {
+        throw new AggregateException(Array.FindAll(new[] { p0, p1 }, e => e != null));
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
-        SetLastError = true)]
-    public static extern void SubscribeUnload(EventHandler p0);
+    public static void SubscribeUnload(EventHandler p0)
+    {
+        AppDomain.CurrentDomain.DomainUnload += p0;
+        AppDomain.CurrentDomain.ProcessExit += p0;
+    }
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
         SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -144,7 +152,7 @@ internal partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
         SetLastError = true)]
     public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
@@ -526,7 +534,7 @@ internal partial class Module1
             // below.
             System.IntPtr pe2 = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
             IntPtr val = (IntPtr)_encode_pointer((void*)pe2);
-            co = (delegate*<void>*)(void*)val;
+            co = (void**)(void*)val;
             // Begin and end start equal, so the exit list is empty.
             cp = co;
             cn = 32u;
@@ -544,7 +552,7 @@ internal partial class Module1
         {
             System.IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
             IntPtr val = (IntPtr)_encode_pointer((void*)ptr);
-            __onexitbegin_app_domain = (delegate*<void>*)(void*)val;
+            __onexitbegin_app_domain = (void**)(void*)val;
             __onexitend_app_domain = __onexitbegin_app_domain;
             __exit_list_size_app_domain = 32u;
         }
@@ -595,10 +603,10 @@ internal partial class Module1
     internal static uint __exit_list_size_app_domain;
 
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+    internal static unsafe void** __onexitbegin_app_domain;
 
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* __onexitend_app_domain;
+    internal static unsafe void** __onexitend_app_domain;
 
     [FixedAddressValueType]
     internal static unsafe void* ModuleCookie;

@@ -28,10 +28,11 @@ public unsafe class ModuleTests
     [Fact]
     public void UnloadRunsTheExitListsOnceThenEndsTheProcessPart()
     {
+        Assert.True(Module1.__onexitbegin_app_domain != null);
         void** list = (void**)Module1._decode_pointer(Module1.__onexitbegin_app_domain);
         list[0] = Module1._encode_pointer((delegate*<void>)&First);
-        list[1] = Module1._encoded_null();
-        list[2] = Module1._encode_pointer((delegate*<void>)&Last);
+        list[1] = Module1._encode_pointer((delegate*<void>)&Last);
+        list[2] = Module1._encoded_null();
         Module1.__onexitend_app_domain = (void**)Module1._encode_pointer(list + 3);
 
         Module1.OnAppDomainUnload(null, EventArgs.Empty);

@@ -217,21 +217,21 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsDllMainRunning()
     {
-        // A reason of uint.MaxValue counts as running, as does any vcclrit reason other than
-        // uint.MaxValue, or any dllmain reason other than 0 and 1.
+        // Only a dllmain reason of 1 or 0 (attach or detach) counts as running: not uint.MaxValue
+        // (no call active), nor any other reason, nor a vcclrit reason other than uint.MaxValue.
         if (__native_dllmain_reason == uint.MaxValue)
         {
-            return true;
+            return false;
         }
         if (__native_vcclrit_reason != uint.MaxValue)
         {
-            return true;
+            return false;
         }
         if (__native_dllmain_reason != 1u && __native_dllmain_reason != 0u)
         {
-            return true;
+            return false;
         }
-        return false;
+        return true;
     }
 
     internal static unsafe int KeepAliveCookie(void* cookie)

@@ -21,6 +21,12 @@ public unsafe class ModuleTests
         Assert.True(Module1.__onexitbegin_app_domain != null && Module1.co != null);
         Assert.True(Module1.cd && Module1.cf && Module1.cj);
         Assert.NotNull(Module1.eg());
+        // No DllMain call is active once the start has run; during attach it is.
+        Assert.False(Module1.IsDllMainRunning());
+        Module1.__native_dllmain_reason = 1;
+        bool duringAttach = Module1.IsDllMainRunning();
+        Module1.__native_dllmain_reason = uint.MaxValue;
+        Assert.True(duringAttach);
         var processExit = (Delegate)typeof(AppDomain).GetField("ProcessExit", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(AppDomain.CurrentDomain);
         Assert.Contains(processExit.GetInvocationList(), d => d.Method.Name == nameof(Module1.OnAppDomainUnload));
     }

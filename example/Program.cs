@@ -53,7 +53,7 @@ internal static class Program
 
     private static unsafe void PickForField(string what, IEnumerable<ILinkTreeNode> nodes)
     {
-        Module1.cu(true).selectedNodesOut = new ArrayList(nodes.ToList());
+        Module1.GetPickerState(true).selectedNodesOut = new ArrayList(nodes.ToList());
         fieldPickerInfo info = default;
         int code = Module1.GetPickedLinkHandle(&info);
         string picked = "";

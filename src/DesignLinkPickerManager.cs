@@ -40,7 +40,7 @@ class DesignLinkPickerManager
         // The filtered tree is built around the single chosen node only.
         List<ILinkTreeNode> nodeList = new List<ILinkTreeNode>(1);
         nodeList.Add (m_selectedNode);
-        ILinkTree filteredTree = Module1.cw(nodeList);
+        ILinkTree filteredTree = Module1.CreateLinkTree(nodeList);
 
         return filteredTree;
         }

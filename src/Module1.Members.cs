@@ -10,25 +10,25 @@ internal partial class Module1
     private static TargetPickerState m_pickerState;
 
     [FixedAddressValueType]
-    internal static bool cd;
+    internal static bool ProcessExitListInitialized;
 
     [FixedAddressValueType]
-    internal static bool cf;
+    internal static bool NativeInitialized;
 
     [FixedAddressValueType]
-    internal static bool cj;
+    internal static bool NativeStartedByModule;
 
     [FixedAddressValueType]
-    internal static int cg;
+    internal static int ModuleUsers;
 
     [FixedAddressValueType]
-    internal static uint cn;
+    internal static uint __exit_list_size;
 
     [FixedAddressValueType]
-    internal static unsafe void** co;
+    internal static unsafe void** __onexitbegin_m;
 
     [FixedAddressValueType]
-    internal static unsafe void** cp;
+    internal static unsafe void** __onexitend_m;
 
     [FixedAddressValueType]
     internal static __enative_startup_state __native_startup_state;
@@ -58,7 +58,7 @@ internal partial class Module1
     /// <summary>
     /// The stages of the start, each setting the message that a failure reports.
     /// </summary>
-    internal static unsafe void dr(b.LanguageSupport* t)
+    internal static unsafe void InitializeStages(b.LanguageSupport* t)
     {
         FailAppDomainInit(t);
         // The app-domain state starts anew, as on the first load.
@@ -79,29 +79,29 @@ internal partial class Module1
     /// The process-wide set-up: the process exit list, then the native part; RunExitCallbacks
     /// undoes both.
     /// </summary>
-    internal static void dc()
+    internal static void InitializeProcess()
     {
         if (!ShouldRunCleanup())
         {
             return;
         }
-        if (cz() && !cd)
+        if (HasProcessExitList() && !ProcessExitListInitialized)
         {
             _initatexit_m();
-            cd = true;
+            ProcessExitListInitialized = true;
         }
-        if (da() && !cf && __native_startup_state == __enative_startup_state.__uninitialized)
+        if (HasNative() && !NativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized)
         {
             __native_startup_state = __enative_startup_state.__initialized;
-            cf = true;
-            cj = true;
+            NativeInitialized = true;
+            NativeStartedByModule = true;
         }
     }
 
     /// <summary>
     /// The module has a process exit list.
     /// </summary>
-    internal static bool cz()
+    internal static bool HasProcessExitList()
     {
         return true;
     }
@@ -109,12 +109,12 @@ internal partial class Module1
     /// <summary>
     /// The module has native code, whose C runtime is ended by _cexit.
     /// </summary>
-    internal static bool da()
+    internal static bool HasNative()
     {
         return true;
     }
 
-    internal static unsafe void du()
+    internal static unsafe void UninitializeProcess()
     {
         RunExitCallbacks(null);
     }
@@ -126,7 +126,7 @@ internal partial class Module1
 
     internal static unsafe void _exit_callback()
     {
-        RunExitList(ref co, ref cp);
+        RunExitList(ref __onexitbegin_m, ref __onexitend_m);
     }
 
     /// <summary>
@@ -153,18 +153,18 @@ internal partial class Module1
         DecrementInitDepth();
     }
 
-    internal static object eg()
+    internal static object GetCookieTarget()
     {
         object handle = GetCookieObject();
         return null == handle ? null : ((GCHandle)handle).Target;
     }
 
-    internal static unsafe void ef(object o)
+    internal static unsafe void SetCookieObject(object o)
     {
         ModuleCookie = GCHandle.ToIntPtr(GCHandle.Alloc(o)).ToPointer();
     }
 
-    internal static unsafe void eh()
+    internal static unsafe void FreeCookieObject()
     {
         ((GCHandle)GetCookieObject()).Free();
         ModuleCookie = null;
@@ -173,7 +173,7 @@ internal partial class Module1
     /// <summary>
     /// The module's one picker state; with create it is made on first use.
     /// </summary>
-    internal static TargetPickerState cu(bool create)
+    internal static TargetPickerState GetPickerState(bool create)
     {
         if (create && null == m_pickerState)
         {
@@ -182,17 +182,17 @@ internal partial class Module1
         return m_pickerState;
     }
 
-    internal static ILinkTree cw(IList<ILinkTreeNode> nodeList)
+    internal static ILinkTree CreateLinkTree(IList<ILinkTreeNode> nodeList)
     {
         return new LinkTree(nodeList);
     }
 
-    internal static unsafe void ey(WpHTMLPointerRange* target, WpHTMLPointerRange* source)
+    internal static unsafe void CopyPointerRange(WpHTMLPointerRange* target, WpHTMLPointerRange* source)
     {
         *(long*)target = *(long*)source;
     }
 
-    internal static unsafe void fa(WpHTMLPointerRange* target)
+    internal static unsafe void ClearPointerRange(WpHTMLPointerRange* target)
     {
         *(long*)target = 0;
     }

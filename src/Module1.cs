@@ -177,7 +177,7 @@ internal partial class Module1
     {
         // With no picker state, or no selection list, the method returns 0 without writing to the
         // field.
-        TargetPickerState pickerState = cu(false);
+        TargetPickerState pickerState = GetPickerState(false);
         if (null != pickerState)
         {
             ArrayList arrayList = pickerState.selectedNodesOut;
@@ -243,9 +243,9 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool ShouldRunCleanup()
     {
-        // Cleanup runs when the first condition holds without cd set, or when the second holds
-        // without cf set and native startup has not begun.
-        if ((cz() && !cd) || (da() && !cf && __native_startup_state == __enative_startup_state.__uninitialized))
+        // Cleanup runs when the first condition holds without ProcessExitListInitialized set, or when
+        // the second holds without NativeInitialized set and native startup has not begun.
+        if ((HasProcessExitList() && !ProcessExitListInitialized) || (HasNative() && !NativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
         {
             return true;
         }
@@ -291,7 +291,7 @@ internal partial class Module1
     internal static unsafe void FailAppDomainInit(b.LanguageSupport* t)
     {
         SetHandleMessage((HandleSlot*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        dc();
+        InitializeProcess();
     }
 
 
@@ -309,19 +309,19 @@ internal partial class Module1
 
     /// <summary>
     /// Flags are cleared after the exit callback so a repeated call skips _cexit; startup state
-    /// returns to uninitialized only when cj was set.
+    /// returns to uninitialized only when NativeStartedByModule was set.
     /// </summary>
     internal static unsafe int RunExitCallbacks(void* cookie)
     {
         _exit_callback();
-        cd = false;
-        if (cj)
+        ProcessExitListInitialized = false;
+        if (NativeStartedByModule)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            cj = false;
+            NativeStartedByModule = false;
         }
-        cf = false;
+        NativeInitialized = false;
         return 0;
     }
 
@@ -335,13 +335,13 @@ internal partial class Module1
             // arrive together.
             if (Interlocked.Exchange(ref AppExitRaised, 1) == 0)
             {
-                // The count is read before the callback runs, so du runs only for the last user of
+                // The count is read before the callback runs, so UninitializeProcess runs only for the last user of
                 // the module, once its callback is done.
-                bool num = Interlocked.Decrement(ref cg) == 0;
+                bool num = Interlocked.Decrement(ref ModuleUsers) == 0;
                 _app_exit_callback();
                 if (num)
                 {
-                    du();
+                    UninitializeProcess();
                 }
             }
         }
@@ -355,11 +355,11 @@ internal partial class Module1
         // kept.
         try
         {
-            bool num = Interlocked.Decrement(ref cg) == 0;
+            bool num = Interlocked.Decrement(ref ModuleUsers) == 0;
             RunAppExitCallback();
             if (num)
             {
-                du();
+                UninitializeProcess();
             }
         }
         catch (Exception innerException2)
@@ -390,14 +390,14 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref cg);
+                Interlocked.Increment(ref ModuleUsers);
                 flag = true;
             }
-            dr(t);
+            InitializeStages(t);
         }
         catch (Exception innerException)
         {
-            // The exit callback is undone only if the count was raised, keeping cg balanced.
+            // The exit callback is undone only if the count was raised, keeping ModuleUsers balanced.
             if (flag)
             {
                 HandleUnloadException(t, innerException);
@@ -482,7 +482,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasCookieObject()
     {
-        if (eg() == null)
+        if (GetCookieTarget() == null)
         {
             return false;
         }
@@ -498,7 +498,7 @@ internal partial class Module1
         {
             object o = new object();
             ModuleCookie = null;
-            ef(o);
+            SetCookieObject(o);
             InitDepth = 0;
         }
         InitDepth++;
@@ -515,11 +515,11 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static void DecrementInitDepth()
     {
-        // Each EnsureCookie must be matched by one call here; eh runs when the depth returns to 0.
+        // Each EnsureCookie must be matched by one call here; FreeCookieObject runs when the depth returns to 0.
         InitDepth--;
         if (InitDepth == 0)
         {
-            eh();
+            FreeCookieObject();
         }
     }
 
@@ -534,10 +534,10 @@ internal partial class Module1
             // below.
             System.IntPtr pe2 = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
             IntPtr val = (IntPtr)_encode_pointer((void*)pe2);
-            co = (void**)(void*)val;
+            __onexitbegin_m = (void**)(void*)val;
             // Begin and end start equal, so the exit list is empty.
-            cp = co;
-            cn = 32u;
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32u;
             result = 1;
         }
         return result;

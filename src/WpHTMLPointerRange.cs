@@ -12,12 +12,12 @@ internal struct WpHTMLPointerRange
 	[SpecialName]
 	public static unsafe void CopyFrom(WpHTMLPointerRange* target, WpHTMLPointerRange* source)
 	{
-		Module1.ey(target, source);
+		Module1.CopyPointerRange(target, source);
 	}
 
 	[SpecialName]
 	public static unsafe void Destroy(WpHTMLPointerRange* target)
 	{
-		Module1.fa(target);
+		Module1.ClearPointerRange(target);
 	}
 }

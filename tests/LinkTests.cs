@@ -51,7 +51,7 @@ public unsafe class LinkTests
     [Fact]
     public void OnePickedLeafPutsAHandleOfItsLinkIntoTheField()
     {
-        Module1.cu(true).selectedNodesOut = new ArrayList { m_leaf };
+        Module1.GetPickerState(true).selectedNodesOut = new ArrayList { m_leaf };
         fieldPickerInfo field = default;
 
         Assert.Equal(0, Module1.GetPickedLinkHandle(&field));
@@ -74,7 +74,7 @@ public unsafe class LinkTests
         };
         foreach (var (nodes, code) in picks)
         {
-            Module1.cu(true).selectedNodesOut = nodes;
+            Module1.GetPickerState(true).selectedNodesOut = nodes;
             fieldPickerInfo field = default;
             *(int*)&field = 7;
 

@@ -17,10 +17,10 @@ public unsafe class ModuleTests
     {
         Assert.True(Module1.IsLoaded);
         Assert.Equal(1, Module1.ExitRegistered);
-        Assert.Equal(1, Module1.cg);
-        Assert.True(Module1.__onexitbegin_app_domain != null && Module1.co != null);
-        Assert.True(Module1.cd && Module1.cf && Module1.cj);
-        Assert.NotNull(Module1.eg());
+        Assert.Equal(1, Module1.ModuleUsers);
+        Assert.True(Module1.__onexitbegin_app_domain != null && Module1.__onexitbegin_m != null);
+        Assert.True(Module1.ProcessExitListInitialized && Module1.NativeInitialized && Module1.NativeStartedByModule);
+        Assert.NotNull(Module1.GetCookieTarget());
         // No DllMain call is active once the start has run; during attach it is.
         Assert.False(Module1.IsDllMainRunning());
         Module1.__native_dllmain_reason = 1;
@@ -45,14 +45,14 @@ public unsafe class ModuleTests
         Module1.OnAppDomainUnload(null, EventArgs.Empty);
 
         Assert.Equal(new[] { "last", "first" }, s_calls);
-        Assert.True(Module1.__onexitbegin_app_domain == null && Module1.co == null);
-        Assert.False(Module1.cd || Module1.cf || Module1.cj);
+        Assert.True(Module1.__onexitbegin_app_domain == null && Module1.__onexitbegin_m == null);
+        Assert.False(Module1.ProcessExitListInitialized || Module1.NativeInitialized || Module1.NativeStartedByModule);
         Assert.Equal(__enative_startup_state.__uninitialized, Module1.__native_startup_state);
-        Assert.Null(Module1.eg());
+        Assert.Null(Module1.GetCookieTarget());
 
         // The host may load the module again.
         Module1.StartModule();
-        Assert.True(Module1.IsLoaded && Module1.cd && Module1.__onexitbegin_app_domain != null);
+        Assert.True(Module1.IsLoaded && Module1.ProcessExitListInitialized && Module1.__onexitbegin_app_domain != null);
         Assert.Equal(0, Module1.AppExitRaised);
     }
 

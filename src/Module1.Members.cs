@@ -81,7 +81,7 @@ internal partial class Module1
     /// </summary>
     internal static void InitializeProcess()
     {
-        if (!ShouldRunCleanup())
+        if (!NeedsProcessInitialization())
         {
             return;
         }

@@ -241,10 +241,10 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool ShouldRunCleanup()
+    internal static bool NeedsProcessInitialization()
     {
-        // Cleanup runs when the first condition holds without ProcessExitListInitialized set, or when
-        // the second holds without NativeInitialized set and native startup has not begun.
+        // Set-up is needed while the process exit list is not made, or while the native part has not
+        // been initialized and native startup has not begun.
         if ((HasProcessExitList() && !ProcessExitListInitialized) || (HasNative() && !NativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
         {
             return true;

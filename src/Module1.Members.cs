@@ -43,8 +43,8 @@ internal partial class Module1
     [ModuleInitializer]
     internal static unsafe void StartModule()
     {
-        b.LanguageSupport languageSupport;
-        b.LanguageSupport* t = CreateModule(&languageSupport);
+        CrtImplementationDetails.LanguageSupport languageSupport;
+        CrtImplementationDetails.LanguageSupport* t = CreateModule(&languageSupport);
         try
         {
             InitializeCppModule(t);
@@ -58,7 +58,7 @@ internal partial class Module1
     /// <summary>
     /// The stages of the start, each setting the message that a failure reports.
     /// </summary>
-    internal static unsafe void InitializeStages(b.LanguageSupport* t)
+    internal static unsafe void InitializeStages(CrtImplementationDetails.LanguageSupport* t)
     {
         FailAppDomainInit(t);
         // The app-domain state starts anew, as on the first load.

@@ -270,25 +270,25 @@ internal partial class Module1
 
     internal static void ResetRegisterProgress()
     {
-        RegisterProgress = b.Progress.State.Starting;
+        RegisterProgress = CrtImplementationDetails.Progress.State.Starting;
     }
 
     internal static void ResetInitProgress()
     {
-        InitProgress = b.Progress.State.Starting;
+        InitProgress = CrtImplementationDetails.Progress.State.Starting;
     }
 
     internal static void ResetExitProgress()
     {
-        ExitProgress = b.Progress.State.Starting;
+        ExitProgress = CrtImplementationDetails.Progress.State.Starting;
     }
 
     internal static void ResetUnloadProgress()
     {
-        UnloadProgress = b.Progress.State.Starting;
+        UnloadProgress = CrtImplementationDetails.Progress.State.Starting;
     }
 
-    internal static unsafe void FailAppDomainInit(b.LanguageSupport* t)
+    internal static unsafe void FailAppDomainInit(CrtImplementationDetails.LanguageSupport* t)
     {
         SetHandleMessage((HandleSlot*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         InitializeProcess();
@@ -296,7 +296,7 @@ internal partial class Module1
 
 
     [DebuggerStepThrough]
-    internal static unsafe void RegisterUnloadEvents(b.LanguageSupport* t)
+    internal static unsafe void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* t)
     {
         SetHandleMessage((HandleSlot*)t, "The C++ module failed to load during registration for the unload events.\n");
         SubscribeUnload(OnAppDomainUnload);
@@ -349,7 +349,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void HandleUnloadException(b.LanguageSupport* t, Exception innerException)
+    internal static unsafe void HandleUnloadException(CrtImplementationDetails.LanguageSupport* t, Exception innerException)
     {
         // Errors raised while unwinding are chained onto the original error, so the first cause is
         // kept.
@@ -374,7 +374,7 @@ internal partial class Module1
 
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
-    internal static unsafe void InitializeCppModule(b.LanguageSupport* t)
+    internal static unsafe void InitializeCppModule(CrtImplementationDetails.LanguageSupport* t)
     {
         bool flag = false;
         RuntimeHelpers.PrepareConstrainedRegions();
@@ -414,14 +414,14 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe b.LanguageSupport* CreateModule(b.LanguageSupport* t)
+    internal static unsafe CrtImplementationDetails.LanguageSupport* CreateModule(CrtImplementationDetails.LanguageSupport* t)
     {
         AllocateHandleSlot((HandleSlot*)t);
 
         return t;
     }
 
-    internal static unsafe void FreeModuleHandle(b.LanguageSupport* t)
+    internal static unsafe void FreeModuleHandle(CrtImplementationDetails.LanguageSupport* t)
     {
         FreeHandleSlot((HandleSlot*)t);
     }
@@ -562,7 +562,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(b.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     [DebuggerStepThrough]
@@ -582,22 +582,22 @@ internal partial class Module1
 
 
     [FixedAddressValueType]
-    internal static b.Progress.State UnloadProgress;
+    internal static CrtImplementationDetails.Progress.State UnloadProgress;
 
     [FixedAddressValueType]
     internal static bool IsLoaded;
 
     [FixedAddressValueType]
-    internal static b.Progress.State InitProgress;
+    internal static CrtImplementationDetails.Progress.State InitProgress;
 
     [FixedAddressValueType]
     internal static int ExitRegistered;
 
     [FixedAddressValueType]
-    internal static b.Progress.State RegisterProgress;
+    internal static CrtImplementationDetails.Progress.State RegisterProgress;
 
     [FixedAddressValueType]
-    internal static b.Progress.State ExitProgress;
+    internal static CrtImplementationDetails.Progress.State ExitProgress;
 
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;

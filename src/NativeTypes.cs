@@ -70,7 +70,7 @@ internal enum __enative_startup_state
     __initialized
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
     /// <summary>
     /// The module's load state; its first 4 bytes are the HandleSlot that holds the message of the

@@ -43,24 +43,24 @@ internal partial class Module1
     [ModuleInitializer]
     internal static unsafe void StartModule()
     {
-        CrtImplementationDetails.LanguageSupport languageSupport;
-        CrtImplementationDetails.LanguageSupport* t = CreateModule(&languageSupport);
+        CrtImplementationDetails.LanguageSupport state;
+        CrtImplementationDetails.LanguageSupport* languageSupport = CreateModule(&state);
         try
         {
-            InitializeCppModule(t);
+            InitializeCppModule(languageSupport);
         }
         finally
         {
-            FreeModuleHandle(t);
+            FreeModuleHandle(languageSupport);
         }
     }
 
     /// <summary>
     /// The stages of the start, each setting the message that a failure reports.
     /// </summary>
-    internal static unsafe void InitializeStages(CrtImplementationDetails.LanguageSupport* t)
+    internal static unsafe void InitializeStages(CrtImplementationDetails.LanguageSupport* languageSupport)
     {
-        FailAppDomainInit(t);
+        FailAppDomainInit(languageSupport);
         // The app-domain state starts anew, as on the first load.
         ResetExitRegistration();
         ResetExitFlag();
@@ -70,7 +70,7 @@ internal partial class Module1
         ResetExitProgress();
         ResetUnloadProgress();
         _initatexit_app_domain();
-        RegisterUnloadEvents(t);
+        RegisterUnloadEvents(languageSupport);
         ExitRegistered = 1;
         IsLoaded = true;
     }

@@ -17,13 +17,13 @@ internal partial class Module1
         EntryPoint = "_decode_pointer", ExactSpelling = false, PreserveSig = true, SetLastError = false)]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* _decode_pointer(void* p0);
+    public static extern unsafe void* _decode_pointer(void* pointer);
 
     [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl,
         EntryPoint = "_encode_pointer", ExactSpelling = false, PreserveSig = true, SetLastError = false)]
     [SuppressUnmanagedCodeSecurity]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    public static extern unsafe void* _encode_pointer(void* p0);
+    public static extern unsafe void* _encode_pointer(void* pointer);
 
     [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl,
         EntryPoint = "_encoded_null", ExactSpelling = false, PreserveSig = true, SetLastError = false)]
@@ -33,17 +33,17 @@ internal partial class Module1
 
     [MethodImpl(MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static unsafe void DestructNative(NativeValue* p0)
+    public static unsafe void DestructNative(NativeValue* target)
     {
-        *(int*)p0 = 0;
+        *(int*)target = 0;
     }
 
     [MethodImpl(MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    public static unsafe NativeValue* AssignNative(NativeValue* p0, NativeValue* p1)
+    public static unsafe NativeValue* AssignNative(NativeValue* target, NativeValue* source)
     {
-        *(int*)p0 = *(int*)p1;
-        return p0;
+        *(int*)target = *(int*)source;
+        return target;
     }
 
     [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
@@ -114,9 +114,9 @@ internal partial class Module1
     public static extern void Sleep(uint p0);
 
     [SuppressUnmanagedCodeSecurity]
-    public static void ReportError(string p0, Exception p1)
+    public static void ReportError(string message, Exception innerException)
     {
-        throw new InvalidOperationException(p0, p1);
+        throw new InvalidOperationException(message, innerException);
     }
 
     [DllImport("host.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
@@ -132,16 +132,16 @@ internal partial class Module1
     public static extern void Finish();
 
     [SuppressUnmanagedCodeSecurity]
-    public static void ChainException(Exception p0, Exception p1)
+    public static void ChainException(Exception original, Exception next)
     {
-        throw new AggregateException(Array.FindAll(new[] { p0, p1 }, e => e != null));
+        throw new AggregateException(Array.FindAll(new[] { original, next }, e => e != null));
     }
 
     [SuppressUnmanagedCodeSecurity]
-    public static void SubscribeUnload(EventHandler p0)
+    public static void SubscribeUnload(EventHandler handler)
     {
-        AppDomain.CurrentDomain.DomainUnload += p0;
-        AppDomain.CurrentDomain.ProcessExit += p0;
+        AppDomain.CurrentDomain.DomainUnload += handler;
+        AppDomain.CurrentDomain.ProcessExit += handler;
     }
 
     [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, PreserveSig = true,
@@ -165,12 +165,12 @@ internal partial class Module1
         {
             return null;
         }
-        var node2 = node as ILinkTreeLeaf;
-        if (null == node2)
+        var leaf = node as ILinkTreeLeaf;
+        if (null == leaf)
         {
             return null;
         }
-        return node2.GetLink();
+        return leaf.GetLink();
     }
 
     internal static unsafe int GetPickedLinkHandle(fieldPickerInfo* fieldPickerInfo)
@@ -288,17 +288,17 @@ internal partial class Module1
         UnloadProgress = CrtImplementationDetails.Progress.State.Starting;
     }
 
-    internal static unsafe void FailAppDomainInit(CrtImplementationDetails.LanguageSupport* t)
+    internal static unsafe void FailAppDomainInit(CrtImplementationDetails.LanguageSupport* languageSupport)
     {
-        SetHandleMessage((HandleSlot*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        SetHandleMessage((HandleSlot*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         InitializeProcess();
     }
 
 
     [DebuggerStepThrough]
-    internal static unsafe void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* t)
+    internal static unsafe void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* languageSupport)
     {
-        SetHandleMessage((HandleSlot*)t, "The C++ module failed to load during registration for the unload events.\n");
+        SetHandleMessage((HandleSlot*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
         SubscribeUnload(OnAppDomainUnload);
     }
 
@@ -337,9 +337,9 @@ internal partial class Module1
             {
                 // The count is read before the callback runs, so UninitializeProcess runs only for the last user of
                 // the module, once its callback is done.
-                bool num = Interlocked.Decrement(ref ModuleUsers) == 0;
+                bool lastUser = Interlocked.Decrement(ref ModuleUsers) == 0;
                 _app_exit_callback();
-                if (num)
+                if (lastUser)
                 {
                     UninitializeProcess();
                 }
@@ -349,22 +349,22 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void HandleUnloadException(CrtImplementationDetails.LanguageSupport* t, Exception innerException)
+    internal static unsafe void HandleUnloadException(CrtImplementationDetails.LanguageSupport* languageSupport, Exception innerException)
     {
         // Errors raised while unwinding are chained onto the original error, so the first cause is
         // kept.
         try
         {
-            bool num = Interlocked.Decrement(ref ModuleUsers) == 0;
+            bool lastUser = Interlocked.Decrement(ref ModuleUsers) == 0;
             RunAppExitCallback();
-            if (num)
+            if (lastUser)
             {
                 UninitializeProcess();
             }
         }
-        catch (Exception innerException2)
+        catch (Exception unwindException)
         {
-            ChainException(innerException, innerException2);
+            ChainException(innerException, unwindException);
         }
         catch
         {
@@ -374,92 +374,92 @@ internal partial class Module1
 
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
-    internal static unsafe void InitializeCppModule(CrtImplementationDetails.LanguageSupport* t)
+    internal static unsafe void InitializeCppModule(CrtImplementationDetails.LanguageSupport* languageSupport)
     {
-        bool flag = false;
+        bool countRaised = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
             // The message is stored before work starts so ReportError can say which stage failed.
-            SetHandleMessage((HandleSlot*)t, "The C++ module failed to load.\n");
+            SetHandleMessage((HandleSlot*)languageSupport, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             // The increment sits in a finally block so it cannot be cut off by an asynchronous
-            // abort, and flag records whether it took place.
+            // abort, and countRaised records whether it took place.
             try
             {
             }
             finally
             {
                 Interlocked.Increment(ref ModuleUsers);
-                flag = true;
+                countRaised = true;
             }
-            InitializeStages(t);
+            InitializeStages(languageSupport);
         }
         catch (Exception innerException)
         {
             // The exit callback is undone only if the count was raised, keeping ModuleUsers balanced.
-            if (flag)
+            if (countRaised)
             {
-                HandleUnloadException(t, innerException);
+                HandleUnloadException(languageSupport, innerException);
             }
-            ReportError(GetHandleMessage((HandleSlot*)t), innerException);
+            ReportError(GetHandleMessage((HandleSlot*)languageSupport), innerException);
         }
         catch
         {
-            if (flag)
+            if (countRaised)
             {
-                HandleUnloadException(t, null);
+                HandleUnloadException(languageSupport, null);
             }
-            ReportError(GetHandleMessage((HandleSlot*)t), null);
+            ReportError(GetHandleMessage((HandleSlot*)languageSupport), null);
         }
     }
 
-    internal static unsafe CrtImplementationDetails.LanguageSupport* CreateModule(CrtImplementationDetails.LanguageSupport* t)
+    internal static unsafe CrtImplementationDetails.LanguageSupport* CreateModule(CrtImplementationDetails.LanguageSupport* languageSupport)
     {
-        AllocateHandleSlot((HandleSlot*)t);
+        AllocateHandleSlot((HandleSlot*)languageSupport);
 
-        return t;
+        return languageSupport;
     }
 
-    internal static unsafe void FreeModuleHandle(CrtImplementationDetails.LanguageSupport* t)
+    internal static unsafe void FreeModuleHandle(CrtImplementationDetails.LanguageSupport* languageSupport)
     {
-        FreeHandleSlot((HandleSlot*)t);
+        FreeHandleSlot((HandleSlot*)languageSupport);
     }
 
     [DebuggerStepThrough]
-    internal static unsafe HandleSlot* AllocateHandleSlot(HandleSlot* t)
+    internal static unsafe HandleSlot* AllocateHandleSlot(HandleSlot* slot)
     {
         // The handle starts with a null target and is filled later by SetHandleMessage; the slot
         // holds it as a 32-bit value.
         IntPtr ptr = GCHandle.ToIntPtr(GCHandle.Alloc(null));
-        *(int*)t = (int)ptr.ToPointer();
-        return t;
+        *(int*)slot = (int)ptr.ToPointer();
+        return slot;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void FreeHandleSlot(HandleSlot* t)
+    internal static unsafe void FreeHandleSlot(HandleSlot* slot)
     {
-        IntPtr nativeInt = new IntPtr(*(int*)t);
+        IntPtr nativeInt = new IntPtr(*(int*)slot);
 
         var handle = (GCHandle)nativeInt;
         // The slot is zeroed after freeing so a stale handle is not reused.
         handle.Free();
-        *(int*)t = 0;
+        *(int*)slot = 0;
     }
 
     [DebuggerStepThrough]
-    internal static unsafe HandleSlot* SetHandleMessage(HandleSlot* @as, string t)
+    internal static unsafe HandleSlot* SetHandleMessage(HandleSlot* slot, string message)
     {
-        IntPtr nativeInt = new IntPtr(*(int*)@as);
+        IntPtr nativeInt = new IntPtr(*(int*)slot);
 
         var handle = (GCHandle)nativeInt;
-        handle.Target = t;
-        return @as;
+        handle.Target = message;
+        return slot;
     }
 
-    internal static unsafe string GetHandleMessage(HandleSlot* t)
+    internal static unsafe string GetHandleMessage(HandleSlot* slot)
     {
-        IntPtr nativeInt = new IntPtr(*(int*)t);
+        IntPtr nativeInt = new IntPtr(*(int*)slot);
 
         var handle = (GCHandle)nativeInt;
         return (string)handle.Target;

@@ -15,15 +15,15 @@ namespace Bentley
     internal struct NativeValue
     {
         [SpecialName]
-        public static unsafe void Destruct(NativeValue* t)
+        public static unsafe void Destruct(NativeValue* target)
         {
-            Module1.DestructNative(t);
+            Module1.DestructNative(target);
         }
 
         [SpecialName]
-        public static unsafe void Assign(NativeValue* t, NativeValue* @as)
+        public static unsafe void Assign(NativeValue* target, NativeValue* source)
         {
-            Module1.AssignNative(t, @as);
+            Module1.AssignNative(target, source);
         }
     }
 }

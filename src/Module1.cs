@@ -196,7 +196,7 @@ internal partial class Module1
                 {
                     return 32768;
                 }
-                ILink link = Module1.GetLinkFromNode(linkTreeNode);
+                ILink link = GetLinkFromNode(linkTreeNode);
                 if (null == link)
                 {
                     return 32768;
@@ -206,8 +206,7 @@ internal partial class Module1
                 // The handle is allocated here and never freed in this method, so whoever reads
                 // the field owns it and must free it; only the low 32 bits of the handle are
                 // stored in the field.
-                nint nativeInt = System.Runtime.InteropServices.GCHandle.ToIntPtr(System.Runtime.InteropServices.GCHandle.Alloc(link));
-                *(int*)fieldPickerInfo = (int)nativeInt;
+                *(int*)fieldPickerInfo = (int)GCHandle.ToIntPtr(GCHandle.Alloc(link)).ToPointer();
                 return 0;
             }
         }
@@ -469,11 +468,9 @@ internal partial class Module1
     internal static unsafe ValueType GetCookieObject()
     {
         // A zero cookie means no handle exists yet, and null is returned.
-        if ((IntPtr)ModuleCookie != IntPtr.Zero)
+        if (ModuleCookie != null)
         {
-            IntPtr nativeInt = new IntPtr(ModuleCookie);
-
-            return (ValueType)GCHandle.FromIntPtr(nativeInt);
+            return GCHandle.FromIntPtr((IntPtr)ModuleCookie);
         }
         return null;
     }
@@ -526,15 +523,12 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe int _initatexit_m()
     {
-        bool flag = true;
         int result = 0;
-        if (TryEnsureCookie() == flag)
+        if (TryEnsureCookie())
         {
             // 128 bytes hold 32 entries of 4 bytes each, which matches the size of 32 stored
             // below.
-            System.IntPtr pe2 = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
-            IntPtr val = (IntPtr)_encode_pointer((void*)pe2);
-            __onexitbegin_m = (void**)(void*)val;
+            __onexitbegin_m = (void**)_encode_pointer((void*)Marshal.AllocHGlobal(128));
             // Begin and end start equal, so the exit list is empty.
             __onexitend_m = __onexitbegin_m;
             __exit_list_size = 32u;
@@ -546,13 +540,10 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe int _initatexit_app_domain()
     {
-        bool flag = true;
         // Unlike _initatexit_m, this returns 1 even when no cookie could be made.
-        if (TryEnsureCookie() == flag)
+        if (TryEnsureCookie())
         {
-            System.IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(128);
-            IntPtr val = (IntPtr)_encode_pointer((void*)ptr);
-            __onexitbegin_app_domain = (void**)(void*)val;
+            __onexitbegin_app_domain = (void**)_encode_pointer((void*)Marshal.AllocHGlobal(128));
             __onexitend_app_domain = __onexitbegin_app_domain;
             __exit_list_size_app_domain = 32u;
         }
